@@ -765,12 +765,12 @@ namespace WP7Sliders
 
         private void vsBeep_ValueChanged(object sender, EventArgs e)
         {
-            App.prefBeepVol = ((VolSliderControl)sender).Value;
+            App.prefBeepVol = ((RSlider)sender).Value;
         }
 
         private void vsKeyClick_ValueChanged(object sender, EventArgs e)
         {
-            App.prefKeyClickVol = ((VolSliderControl)sender).Value;
+            App.prefKeyClickVol = ((RSlider)sender).Value;
         }
 
         /// <summary>
