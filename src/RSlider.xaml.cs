@@ -51,7 +51,7 @@ namespace WP7Sliders
         /// RSliderHilite.
         /// </summary>
         public static readonly DependencyProperty ThumbPositionProperty =
-            DependencyProperty.Register("Thumb Position", typeof(double), typeof(RSlider), null);
+            DependencyProperty.Register("ThumbPosition", typeof(double), typeof(RSlider), null);
         /// <summary>
         /// Gets or sets slider position
         /// </summary>
