@@ -183,10 +183,10 @@ namespace WP7Sliders
         {
             RSlider rsdr = (RSlider)d;
             double val = (double)e.NewValue;
-            // Setting the property here re-enters this callback with the corrected value, so the
-            // checks below run again on that value.
+            // Keeps the requested minimum and moves Maximum one small step above it; a Maximum
+            // set afterwards replaces that.
             if (val > rsdr.Maximum)
-                d.SetValue(e.Property, rsdr.Maximum - rsdr.SmallChange);
+                d.SetValue(MaximumProperty, val + rsdr.SmallChange);
             // Drags the held value up with the new minimum so the thumb never sits below the
             // range.
             if (val > rsdr._thumbValue)
@@ -201,10 +201,10 @@ namespace WP7Sliders
         {
             RSlider rsdr = (RSlider)d;
             double val = (double)e.NewValue;
-            // Keeps Maximum above Minimum by one small step; the nested callback then reruns the
-            // checks.
+            // Keeps the requested maximum and moves Minimum one small step below it; a Minimum
+            // set afterwards replaces that.
             if (val < rsdr.Minimum)
-                d.SetValue(e.Property, rsdr.Minimum + rsdr.SmallChange);
+                d.SetValue(MinimumProperty, val - rsdr.SmallChange);
             // Pulls the held value down with the new maximum so the thumb stays inside the range.
             if (val < rsdr._thumbValue)
                 rsdr._thumbValue = val;
@@ -354,11 +354,14 @@ namespace WP7Sliders
                 newval = this.Maximum;
             if (newval < Minimum)
                 newval = Minimum;
-            // Setting Value re-enters onValueChanged, which copies the snapped value back into
+            // Setting Value re-enters onValueChanged, which copies the snapped value into
             // _thumbValue and calls this method again; the second pass finds the same value, so
             // the dependency property system stops further change callbacks, but listeners may
-            // still hear the value twice.
+            // still hear the value twice. The unsnapped position is put back afterwards so a drag
+            // keeps following the finger.
+            double thumbValue = _thumbValue;
             SetValue(ValueProperty, newval);
+            _thumbValue = thumbValue;
             // Calculate thumb position
             SetValue(ThumbPositionProperty,RSliderGrid.ActualWidth * (Value - Minimum) /(Maximum - Minimum));
             // Notify listeners
