@@ -316,6 +316,8 @@ namespace WP7Sliders
         /// </summary>
         public void BuildPrintStack()
         {
+            printStack.Children.Clear();
+            App.imgNum = 0;
             foreach (App.printItem pi in App.printLog)
             {
                 App.internal_render_printItem(pi);
@@ -510,6 +512,7 @@ namespace WP7Sliders
                 AudioComplete.Tick += AudioComplete_Tick;
 
                 SoundEffect PlayWhenCalled = SoundEffect.FromStream(fileStream);
+                AudioComplete.Tick += delegate { PlayWhenCalled.Dispose(); };
                 // XNA audio needs FrameworkDispatcher.Update pumped from a Silverlight app.
                 // AudioCheck_Tick does the same every 33 ms.
                 FrameworkDispatcher.Update();
