@@ -24,7 +24,7 @@ namespace WP7Sliders
         /// Identifies the dependency property of the sensitive area height
         /// </summary>
         public static readonly DependencyProperty TouchHeightProperty =
-            DependencyProperty.Register("Touch Height", typeof(double), typeof(RSlider), new PropertyMetadata(100d,new PropertyChangedCallback(onTouchHeightChanged)));
+            DependencyProperty.Register("TouchHeight", typeof(double), typeof(RSlider), new PropertyMetadata(100d,new PropertyChangedCallback(onTouchHeightChanged)));
         /// <summary>
         /// Identifies the dependency property of the Maximum value
         /// </summary>
@@ -39,12 +39,12 @@ namespace WP7Sliders
         /// Identifies the dependency property of the large step increment when dragging or tapping
         /// </summary>
         public static readonly DependencyProperty LargeChangeProperty =
-            DependencyProperty.Register("Large Change", typeof(double), typeof(RSlider), new PropertyMetadata(10d,new PropertyChangedCallback(onLargeChangeChanged)));
+            DependencyProperty.Register("LargeChange", typeof(double), typeof(RSlider), new PropertyMetadata(10d,new PropertyChangedCallback(onLargeChangeChanged)));
         /// <summary>
         /// Identifier the dependency property of the small inrementation step
         /// </summary>
         public static readonly DependencyProperty SmallChangeProperty =
-            DependencyProperty.Register("Small Change", typeof(double), typeof(RSlider), new PropertyMetadata(1d, new PropertyChangedCallback(onSmallChangeChanged)));
+            DependencyProperty.Register("SmallChange", typeof(double), typeof(RSlider), new PropertyMetadata(1d, new PropertyChangedCallback(onSmallChangeChanged)));
        
         /// <summary>
         /// Pixel width of the filled bar, calculated by setThumbPosition and bound to
