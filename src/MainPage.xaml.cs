@@ -799,7 +799,7 @@ namespace WP7Sliders
 
             // bInfoBuy lives inside the popup's template tree, so it is found by walking the
             // visual tree. It is shown only in trial mode.
-            Button button = (Button)FindVisualChildByName<DependencyObject>(InfoPopup.Child, "bInfoBuy");
+            Button button = FindVisualChildByName<Button>(InfoPopup.Child, "bInfoBuy");
             if (button != null)
             {
                 button.Visibility = App.trialMode ? Visibility.Visible : Visibility.Collapsed;
