@@ -511,13 +511,13 @@ namespace WP7Sliders
                 AudioComplete = new DispatcherTimer();
                 AudioComplete.Tick += AudioComplete_Tick;
 
-                SoundEffect PlayWhenCalled = SoundEffect.FromStream(fileStream);
-                AudioComplete.Tick += delegate { PlayWhenCalled.Dispose(); };
+                SoundEffect soundEffect = SoundEffect.FromStream(fileStream);
+                AudioComplete.Tick += delegate { soundEffect.Dispose(); };
                 // XNA audio needs FrameworkDispatcher.Update pumped from a Silverlight app.
                 // AudioCheck_Tick does the same every 33 ms.
                 FrameworkDispatcher.Update();
-                PlayWhenCalled.Play((float)volume, 0.0f, 0.0f);
-                AudioComplete.Interval = PlayWhenCalled.Duration;
+                soundEffect.Play((float)volume, 0.0f, 0.0f);
+                AudioComplete.Interval = soundEffect.Duration;
                 AudioComplete.Start();
             }
         }
